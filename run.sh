@@ -14,7 +14,12 @@ if [ -n "$missing" ]; then
 fi
 mariadb -e "select 1" >/dev/null 2>&1 || service mariadb start >/dev/null
 mariadb < stubs/Oracle/setup.sql
+pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
+su postgres -c "psql -q -v ON_ERROR_STOP=1" < stubs/SqlServer/setup.sql
 dotnet build DBLib.sln -nologo -v q -clp:ErrorsOnly
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStub.dll > /tmp/sqlserver-standin.log 2>&1 &
+trap 'kill $!' EXIT
+for i in $(seq 50); do grep -q listening /tmp/sqlserver-standin.log && break; sleep 0.2; done
 case "$1" in
   test) mono "$(dotnet nuget locals global-packages -l | sed 's/^[^/]*//')"xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
           tests/DBLib.Tests/bin/Debug/net48/DBLib.Tests.dll ;;

@@ -6,7 +6,7 @@ namespace DBLib.Tests
 {
     public class ReadTests
     {
-        [Theory, InlineData("ORACLE")]
+        [Theory, InlineData("ORACLE"), InlineData("MSSQL")]
         public void ReadsWithAndWithoutParameters(string provider)
         {
             var db = Connections.WithItems(provider, new object[] { 1L, null, "one" }, new object[] { 2L, 1L, "two" });
