@@ -98,9 +98,8 @@ namespace cz.belletix.db
                 pc = new ParameterCollection(this);
             }
             pc.Add("aRowFrom", rowFrom);
-            // The upper bound is rowFrom + rowCount and between is inclusive, so rowFrom 1 with
-            // rowCount 10 asks for rows 1 through 11.
-            pc.Add("aRowTo", rowFrom + rowCount);
+            // Between is inclusive, so rowCount rows end at rowFrom + rowCount - 1.
+            pc.Add("aRowTo", rowFrom + rowCount - 1);
 
             return GetDataTable(sqlFinal, pc);
         }
@@ -256,9 +255,8 @@ namespace cz.belletix.db
                 pc = new ParameterCollection(this);
             }
             pc.Add("aRowFrom", rowFrom);
-            // Same inclusive bounds as the Oracle variant: rowFrom 1 with rowCount 10 covers 11
-            // rows.
-            pc.Add("aRowTo", rowFrom + rowCount);
+            // Same inclusive bounds as the Oracle variant: rowCount rows end at rowFrom + rowCount - 1.
+            pc.Add("aRowTo", rowFrom + rowCount - 1);
 
             return GetDataTable(sqlFinal, pc);
         }
@@ -661,7 +659,8 @@ namespace cz.belletix.db
             }
             else if (valType == typeof(byte[]))
             {
-                return this.Add(name, (byte[])value);
+                // A DBNull value of a binary column becomes a null array, stored as DB null.
+                return this.Add(name, value as byte[]);
             }
             else
             {

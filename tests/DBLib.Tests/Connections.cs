@@ -1,4 +1,6 @@
 using System.Configuration;
+using System.Data;
+using System.Linq;
 using cz.belletix.db;
 using Xunit;
 
@@ -14,7 +16,7 @@ namespace DBLib.Tests
         public static cz.belletix.db.DBLib Open(string provider) =>
             cz.belletix.db.DBLib.CreateDBLib(provider, "", provider == "MSSQL" ? MsSql : Oracle);
 
-        /// <summary>Empties the table item and fills it with the given rows (id, parent_id, name).</summary>
+        /// <summary>Empties the table item and fills it with rows of id, parent_id, name and norm_name.</summary>
         public static cz.belletix.db.DBLib WithItems(string provider, params object[][] rows)
         {
             var db = Open(provider);
@@ -24,9 +26,20 @@ namespace DBLib.Tests
                 pc.Add("id", row[0]);
                 pc.Add("parent_id", row[1]);
                 pc.Add("name", row[2]);
-                db.ExecuteNonQuery("insert into item (id, parent_id, name) values (@id, @parent_id, @name)", pc);
+                pc.Add("norm_name", row.Length > 3 ? row[3] : null);
+                db.ExecuteNonQuery("insert into item (id, parent_id, name, norm_name) values (@id, @parent_id, @name, @norm_name)", pc);
             }
             return db;
         }
+
+        /// <summary>Five items: Ann and Eva are roots, Bob and Čeněk children of Ann, Dan a child of Bob.</summary>
+        public static cz.belletix.db.DBLib WithFamily(string provider) => WithItems(provider,
+            new object[] { 1L, null, "Ann", "ANN" }, new object[] { 2L, 1L, "Bob", "BOB" }, new object[] { 3L, 1L, "Čeněk", "CENEK" },
+            new object[] { 4L, 2L, "Dan", "DAN" }, new object[] { 5L, null, "Eva", "EVA" });
+
+        public static object[] Column(this DataTable dt, string column) =>
+            dt.Rows.Cast<DataRow>().Select(r => r[column] is System.DBNull ? null : r[column]).ToArray();
+
+        public static long[] Ids(this DataTable dt) => dt.Column("id").Select(System.Convert.ToInt64).ToArray();
     }
 }
