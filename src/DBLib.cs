@@ -755,11 +755,10 @@ namespace cz.belletix.db
 				return String.Join( "||", columns );
 			} else if( this is SQLLib ) {
 				string result = "";
-				string concat = "+";
+				string concat = "";
 				foreach( string column in columns ) {
 					// Each column is wrapped in isnull because in SQL Server adding a NULL string
-					// makes the whole result NULL. The result begins with "+", since the separator
-					// is set before the first column too.
+					// makes the whole result NULL. Only the columns after the first are joined by "+".
 					result += concat + "isnull(" + column + ",'')";
 					concat = "+";
 				}

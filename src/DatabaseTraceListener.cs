@@ -59,8 +59,9 @@ namespace cz.belletix.db
                 parms.AddString("operation", cols[2]);
                 parms.AddLong("iduser", cols[3]);
                 // The time column is parsed with the invariant culture so "1.5" reads the same on
-                // any server locale; a malformed value throws here.
-                parms.Add("time", decimal.Parse(cols[4], CultureInfo.InvariantCulture));
+                // any server locale, and as a float, since WriteTrace writes tiny durations with an
+                // exponent ("5E-05"); a malformed value throws here.
+                parms.Add("time", decimal.Parse(cols[4], NumberStyles.Float, CultureInfo.InvariantCulture));
                 parms.Add("sql", cols[5]);
                 parms.Add("pc", cols[6]);
                 parms.Add("exception", cols[7]);

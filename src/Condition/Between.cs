@@ -17,15 +17,15 @@ namespace cz.belletix.db.Condition
         }
         /// <summary>
         /// Parameter names carry the instance hash code so two Between conditions on the same field
-        /// in one query get distinct names, e.g. "minPRICE12345".
+        /// in one query get distinct names, e.g. "minPRICE12345"; unsigned, so no minus sign ends the name.
         /// </summary>
         private string minParamName
         {
-            get { return "min" + FieldName + GetHashCode().ToString(); }
+            get { return "min" + FieldName + ((uint)GetHashCode()).ToString(); }
         }
         private string maxParamName
         {
-            get { return "max" + FieldName + GetHashCode().ToString(); }
+            get { return "max" + FieldName + ((uint)GetHashCode()).ToString(); }
         }
 
         public Between(string FieldName, object minValue, object maxValue)

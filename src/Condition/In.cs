@@ -32,11 +32,11 @@ namespace cz.belletix.db.Condition
         }
         /// <summary>
         /// Name is field, index and instance hash, e.g. "ID_0_7731", unique per instance and
-        /// position.
+        /// position; the hash is unsigned, so no minus sign ends the name.
         /// </summary>
         private string GetName(int num)
         {
-            return FieldName + "_" + num + "_" + GetHashCode();
+            return FieldName + "_" + num + "_" + (uint)GetHashCode();
         }
 
         /// <summary>

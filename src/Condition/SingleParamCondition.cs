@@ -23,8 +23,9 @@ namespace cz.belletix.db.Condition
         {
             this.value = value;
             // Default parameter name is the field plus the instance hash, e.g. "NAME4411", keeping
-            // names unique per instance.
-            ParamName = FieldName + GetHashCode();
+            // names unique per instance; the hash is taken unsigned, as a minus sign would end the
+            // parameter name in the SQL.
+            ParamName = FieldName + (uint)GetHashCode();
         }
 
         /// <summary>

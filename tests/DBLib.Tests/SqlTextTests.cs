@@ -1,0 +1,47 @@
+using System;
+using Xunit;
+
+namespace DBLib.Tests
+{
+    public class SqlTextTests
+    {
+        [Fact]
+        public void OracleTextHelpersAreEvaluatedByTheDatabase()
+        {
+            var db = Connections.WithFamily("ORACLE");
+            DateTime now = Convert.ToDateTime(db.GetObject("select " + db.GetSYSDATE() + " from dual", null));
+            Assert.True(Math.Abs((now - DateTime.Now).TotalMinutes) < 1);
+            decimal days = db.GetDecimalResult("select (" + db.GetSYSDATE(90) + ") - " + db.GetSYSDATE() + " from dual", null);
+            Assert.Equal(90, Math.Round(days * 24 * 60 * 60));
+            var date = new DateTime(2026, 2, 3, 14, 5, 6);
+            Assert.Equal(date, Convert.ToDateTime(db.GetObject("select " + db.GetDateStringFormat(date) + " from dual", null)));
+            Assert.Equal("O'Brien", db.GetResult("select '" + db.ConvertToStringDB("O'Brien") + "' from dual", null));
+            Assert.Equal("Bob/BOB", db.GetResult("select " + db.GetConcatString("name", "'/'", "norm_name") + " from item where id = 2", null));
+        }
+
+        [Fact]
+        public void SqlServerConcatenationSkipsNulls()
+        {
+            var db = Connections.WithItems("MSSQL", new object[] { 1L, null, "Ann" });
+            Assert.Equal("isnull(name,'')+isnull(norm_name,'')", db.GetConcatString("name", "norm_name"));
+            Assert.Equal("Ann/", db.GetResult("select " + db.GetConcatString("name", "'/'", "norm_name") + " from item", null));
+            Assert.Equal("getdate()+90/24/60/60", db.GetSYSDATE(90));
+            Assert.Equal("convert(datetime,'2026-02-03 14:05:06',102)", db.GetDateStringFormat(new DateTime(2026, 2, 3, 14, 5, 6)));
+        }
+
+        [Fact]
+        public void OracleLibTagsEverySessionItOpens()
+        {
+            var db = Connections.Open("ORACLE");
+            db.IDUser = 42;
+            db.ModuleName = "orders";
+            Assert.Equal("42", db.GetResult("select @client_info from dual", null));
+            Assert.Equal("orders", db.GetResult("select @module_name from dual", null));
+            Assert.Equal("", db.GetResult("select @action_name from dual", null));
+            var plain = Connections.Open("ORACLE");
+            plain.ActionName = "list";
+            Assert.Equal("", plain.GetResult("select @client_info from dual", null));
+            Assert.Equal("list", plain.GetResult("select @action_name from dual", null));
+        }
+    }
+}
