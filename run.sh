@@ -16,7 +16,7 @@ mariadb -e "select 1" >/dev/null 2>&1 || service mariadb start >/dev/null
 mariadb < stubs/Oracle/setup.sql
 pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
 su postgres -c "psql -q -v ON_ERROR_STOP=1" < stubs/SqlServer/setup.sql
-dotnet build DBLib.sln -nologo -v q -clp:ErrorsOnly
+dotnet build DBLib.sln -nologo -v q -clp:"ErrorsOnly;NoSummary"
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStub.dll > /tmp/sqlserver-standin.log 2>&1 &
 trap 'kill $!' EXIT
 for i in $(seq 50); do grep -q listening /tmp/sqlserver-standin.log && break; sleep 0.2; done

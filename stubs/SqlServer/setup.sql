@@ -21,5 +21,6 @@ $$;
 CREATE SEQUENCE IF NOT EXISTS global_seq;
 CREATE TABLE IF NOT EXISTS trace (created timestamp, name varchar(100), message text, hash bigint, ticks bigint,
   operation varchar(200), iduser bigint, time numeric(24,10), sql text, pc text, exception text);
+CREATE TABLE IF NOT EXISTS person (id bigint PRIMARY KEY, name varchar(100));
 CREATE TABLE IF NOT EXISTS item (id bigint PRIMARY KEY, parent_id bigint, name varchar(100), norm_name varchar(100),
   amount numeric(12,2), score double precision, qty int, created timestamp, data bytea);
