@@ -196,9 +196,11 @@ class Session
                 WriteResult(reader, rows);
                 Done(rpc ? (byte)0xFF : (byte)0xFD, 0x11, rows.Count);
             } while (reader.NextResult());
+            // SqlClient counts the rows of a statement done as other than a select (0xC5).
             int affected = procedure != null ? -1 : reader.RecordsAffected;
+            if (rpc && affected >= 0) Done(0xFF, 0x11, affected, 0xC5);
             if (rpc) { w.Write((byte)0x79); w.Write(returnStatus); }
-            Done(rpc ? (byte)0xFE : (byte)0xFD, (ushort)(affected >= 0 ? 0x10 : 0), Math.Max(affected, 0));
+            Done(rpc ? (byte)0xFE : (byte)0xFD, (ushort)(affected >= 0 && !rpc ? 0x10 : 0), Math.Max(affected, 0), 0xC5);
         }
         catch (Exception e) when (e is NpgsqlException || e is InvalidCastException || e is OverflowException)
         {
@@ -333,8 +335,8 @@ class Session
 
     void BVarChar(string s) { w.Write((byte)s.Length); w.Write(Encoding.Unicode.GetBytes(s)); }
 
-    void Done(byte token, ushort status, long count)
+    void Done(byte token, ushort status, long count, ushort command = 0xC1)
     {
-        w.Write(token); w.Write(status); w.Write((ushort)0xC1); w.Write(count);
+        w.Write(token); w.Write(status); w.Write(command); w.Write(count);
     }
 }

@@ -17,6 +17,23 @@ namespace DBLib.Tests
         [Column("data")] public byte[] Data { get; set; }
     }
 
+    /// <summary>The same columns as the other types that LoadRecord fills.</summary>
+    [Table("item", "id")]
+    public class ItemOtherTypes
+    {
+        [Column("parent_id")] public long Parent { get; set; }
+        [Column("amount")] public decimal? Amount { get; set; }
+        [Column("score")] public double Score { get; set; }
+        [Column("qty")] public int? Quantity { get; set; }
+        [Column("created")] public DateTime Created { get; set; }
+    }
+
+    [Table("item", "id")]
+    public class ItemWithFlag
+    {
+        [Column("qty")] public bool Flag { get; set; }
+    }
+
     /// <summary>Maps the same table by parent, so a parent with two children gives two rows.</summary>
     [Table("item", "parent_id")]
     public class ItemByParent
@@ -59,10 +76,16 @@ namespace DBLib.Tests
             db.LoadRecord(loaded, id);
             Assert.Equal(new object[] { "Ivy", 1L, 12.5M, 0.25, 3, saved.Created }, new object[] { loaded.Name, loaded.Parent, loaded.amount, loaded.Score, loaded.Quantity, loaded.Created });
             Assert.Equal(saved.Data, loaded.Data);
+            var other = new ItemOtherTypes();
+            db.LoadRecord(other, id);
+            Assert.Equal(new object[] { 1L, 12.5M, 0.25, 3, saved.Created.Value }, new object[] { other.Parent, other.Amount, other.Score, other.Quantity, other.Created });
 
             db.InsertOrUpdateRecord(new Item { Name = "Ivo" }, id, false);
             db.LoadRecord(loaded, id);
             Assert.Equal(new object[] { "Ivo", null, 0M, null, 0, null, null }, new object[] { loaded.Name, loaded.Parent, loaded.amount, loaded.Score, loaded.Quantity, loaded.Created, loaded.Data });
+            db.LoadRecord(other, id);
+            Assert.Equal(new object[] { 0L, 0M, 0.0, 0, DateTime.MinValue }, new object[] { other.Parent, other.Amount, other.Score, other.Quantity, other.Created });
+            Assert.Contains("Invalid type Boolean", Assert.Throws<Exception>(() => db.LoadRecord(new ItemWithFlag(), id)).Message);
 
             Assert.Contains("Object not loaded! 0", Assert.Throws<Exception>(() => db.LoadRecord(new Item(), 999)).Message);
             Assert.Contains("Object not loaded! 2", Assert.Throws<Exception>(() => db.LoadRecord(new ItemByParent(), 1)).Message);

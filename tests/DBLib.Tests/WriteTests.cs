@@ -27,8 +27,11 @@ namespace DBLib.Tests
         public void FailureRollsTheOpenTransactionBack(string provider)
         {
             var db = Connections.WithFamily(provider);
+            var pc = new ParameterCollection(db);
+            pc.Add("parent", 1L);
+            Assert.Equal(2, db.ExecuteNonQuery("update item set name = 'x' where parent_id = @parent", pc));
             db.BeginTransaction();
-            db.ExecuteNonQuery("delete from item", null);
+            Assert.Equal(5, db.ExecuteNonQuery("delete from item", null));
             Assert.Throws<DBLibException>(() => db.ExecuteNonQuery("insert into no_such_table values (1)", null));
             Assert.False(db.IsTransactionOpen);
             Assert.Equal(5, db.GetLongResult("select count(*) from item", null));
