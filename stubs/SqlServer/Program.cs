@@ -128,8 +128,10 @@ class Session
                     : Encoding.Unicode.GetString(r.ReadBytes(nameLength * 2));
                 r.ReadUInt16();
                 var parameters = new List<NpgsqlParameter>();
-                while (r.BaseStream.Position < r.BaseStream.Length && r.PeekChar() != 0xFF && r.PeekChar() != 0x80)
+                // Parameters follow until the end, or a batch separator (0xFF, 0x80) before another call.
+                for (int next; (next = r.BaseStream.ReadByte()) >= 0 && next != 0xFF && next != 0x80;)
                 {
+                    r.BaseStream.Position--;
                     string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
                     r.ReadByte();
                     parameters.Add(new NpgsqlParameter(name, ReadValue(r) ?? DBNull.Value));

@@ -15,7 +15,7 @@ namespace DBLib.Tests
             Assert.False(db.BeginTransaction());
             Assert.Equal(5, db.ExecuteNonQuery("delete from item", null));
             Assert.True(db.IsTransactionOpen);
-            db.RollbackTransaction();
+            db.TryRollbackTransaction();
             Assert.Equal(5, db.GetLongResult("select count(*) from item", null));
             db.BeginTransaction();
             db.ExecuteNonQuery("delete from item where id = 5");
@@ -35,7 +35,6 @@ namespace DBLib.Tests
             Assert.Throws<DBLibException>(() => db.ExecuteNonQuery("insert into no_such_table values (1)", null));
             Assert.False(db.IsTransactionOpen);
             Assert.Equal(5, db.GetLongResult("select count(*) from item", null));
-            db.TryRollbackTransaction();
         }
 
         [Fact]
