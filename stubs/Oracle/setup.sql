@@ -19,8 +19,9 @@ END//
 DELIMITER ;
 
 USE dblib;
-CREATE OR REPLACE TABLE id_counter (entity VARCHAR(100) PRIMARY KEY, last_id BIGINT NOT NULL);
-INSERT INTO id_counter (entity, last_id) VALUES ('item', 1000);
+CREATE TABLE IF NOT EXISTS id_counter (entity VARCHAR(100) PRIMARY KEY, last_id BIGINT NOT NULL);
+-- Ids that the tests give item by hand stay below the ones id_gen gives.
+INSERT INTO id_counter (entity, last_id) VALUES ('item', 1000) ON DUPLICATE KEY UPDATE last_id = GREATEST(last_id, 1000);
 CREATE OR REPLACE SEQUENCE global_seq;
 CREATE OR REPLACE SEQUENCE other_seq START WITH 1000;
 CREATE TABLE IF NOT EXISTS trace (created DATETIME(6), name VARCHAR(100), message TEXT, hash BIGINT, ticks BIGINT,
