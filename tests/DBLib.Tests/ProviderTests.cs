@@ -31,5 +31,20 @@ namespace DBLib.Tests
             Assert.Contains("Failed to create instance", Assert.Throws<Exception>(
                 () => cz.belletix.db.DBLib.CreateDBLib("DBLib.Tests.dll, DBLib.Tests.NoSuchLib", "", "")).Message);
         }
+
+        [Fact]
+        public void OracleLibTagsEverySessionItOpens()
+        {
+            var db = Connections.Open("ORACLE");
+            db.IDUser = 42;
+            db.ModuleName = "orders";
+            Assert.Equal("42", db.GetResult("select @client_info from dual", null));
+            Assert.Equal("orders", db.GetResult("select @module_name from dual", null));
+            Assert.Equal("", db.GetResult("select @action_name from dual", null));
+            var plain = Connections.Open("ORACLE");
+            plain.ActionName = "list";
+            Assert.Equal("", plain.GetResult("select @client_info from dual", null));
+            Assert.Equal("list", plain.GetResult("select @action_name from dual", null));
+        }
     }
 }

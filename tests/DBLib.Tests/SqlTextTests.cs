@@ -28,20 +28,5 @@ namespace DBLib.Tests
             Assert.Equal("getdate()+90/24/60/60", db.GetSYSDATE(90));
             Assert.Equal("convert(datetime,'2026-02-03 14:05:06',102)", db.GetDateStringFormat(new DateTime(2026, 2, 3, 14, 5, 6)));
         }
-
-        [Fact]
-        public void OracleLibTagsEverySessionItOpens()
-        {
-            var db = Connections.Open("ORACLE");
-            db.IDUser = 42;
-            db.ModuleName = "orders";
-            Assert.Equal("42", db.GetResult("select @client_info from dual", null));
-            Assert.Equal("orders", db.GetResult("select @module_name from dual", null));
-            Assert.Equal("", db.GetResult("select @action_name from dual", null));
-            var plain = Connections.Open("ORACLE");
-            plain.ActionName = "list";
-            Assert.Equal("", plain.GetResult("select @client_info from dual", null));
-            Assert.Equal("list", plain.GetResult("select @action_name from dual", null));
-        }
     }
 }
