@@ -65,7 +65,7 @@ class Session
                         if (!ReadExactly(header)) return;
                     }
                     Handle(type, (status & 0x08) != 0, new BinaryReader(new MemoryStream(message.ToArray()), Encoding.Unicode));
-                    Send(0x04);
+                    Send();
                 }
             }
             catch (IOException) { }
@@ -79,19 +79,20 @@ class Session
         catch (EndOfStreamException) { return false; }
     }
 
-    void Send(byte type)
+    // Sends what was written as tabular-result packets (type 0x04), the last one marked end of message.
+    void Send()
     {
         byte[] data = output.ToArray();
         output.SetLength(0);
-        for (int offset = 0, id = 1; offset < data.Length || offset == 0; id++)
+        int offset = 0, id = 1;
+        do
         {
             int size = Math.Min(PacketSize - 8, data.Length - offset);
             bool last = offset + size >= data.Length;
-            stream.Write(new byte[] { type, (byte)(last ? 1 : 0), (byte)((size + 8) >> 8), (byte)(size + 8), 0, 0, (byte)id, 0 });
+            stream.Write(new byte[] { 0x04, (byte)(last ? 1 : 0), (byte)((size + 8) >> 8), (byte)(size + 8), 0, 0, (byte)id++, 0 });
             stream.Write(data, offset, size);
             offset += size;
-            if (last) break;
-        }
+        } while (offset < data.Length);
     }
 
     void Handle(byte type, bool reset, BinaryReader r)
