@@ -37,6 +37,13 @@ namespace DBLib.Tests
             Assert.Same(dwh, Db.GetConnectionDWH());
             Assert.NotSame(main, dwh);
             Assert.Equal(1L, System.Convert.ToInt64(Query(dwh, "select count(*) from dual")));
+            OracleConnection rtl = Db.GetConnectionRtl(), ts = Db.GetConnectionTS();
+            Assert.Same(rtl, Db.GetConnectionRtl());
+            Assert.Same(ts, Db.GetConnectionTS());
+            Assert.NotSame(rtl, ts);
+            Assert.NotSame(main, rtl);
+            Assert.Equal(2L, System.Convert.ToInt64(Query(rtl, "select 2 from dual")));
+            Assert.Equal(3L, System.Convert.ToInt64(Query(ts, "select 3 from dual")));
 
             cz.belletix.db.DBLib lib = Db.GetConnectionDB();
             Assert.Same(lib, Db.GetConnectionDB());
@@ -53,8 +60,12 @@ namespace DBLib.Tests
             Db.CloseConnectionDWH();
             Db.CloseConnectionDB();
             Db.CloseConnectionWF();
+            Db.CloseConnectionRtl();
+            Db.CloseConnectionTS();
             Assert.Equal(ConnectionState.Closed, main.State);
             Assert.Equal(ConnectionState.Closed, dwh.State);
+            Assert.Equal(ConnectionState.Closed, rtl.State);
+            Assert.Equal(ConnectionState.Closed, ts.State);
 
             NewRequest();
             Assert.NotSame(main, Db.GetConnection());

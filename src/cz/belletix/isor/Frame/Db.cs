@@ -29,6 +29,8 @@ namespace cz.belletix.isor.Frame
             // Throws if no "ESSRCB" connection string is configured.
             ConnectionStringSettings connectionStringSettings = ConfigurationManager.ConnectionStrings["ESSRCB"];
             connectionString = connectionStringSettings.ConnectionString;
+            // The Rtl and TS connections go to the same database.
+            connectionStringRtl = connectionStringTS = connectionString;
 
             var collection = ConfigurationManager.ConnectionStrings;
             for (var i = 0; i < collection.Count; ++i)
@@ -36,8 +38,7 @@ namespace cz.belletix.isor.Frame
                 if (collection[i].Name.Equals("DWH_ISOR", StringComparison.OrdinalIgnoreCase))
                 {
                     connectionStringDWH = collection[i].ToString();
-                    // Stops at the first "DWH_ISOR" entry; the Rtl and TS strings are never set
-                    // here and stay "".
+                    // Stops at the first "DWH_ISOR" entry.
                     return;
                 }
             }
@@ -86,7 +87,7 @@ namespace cz.belletix.isor.Frame
             OracleConnection Connection = (OracleConnection)HttpContext.Current.Items[ItemDbConnRtl];
             if (Connection == null)
             {
-                // Uses connectionStringRtl, which InitConnectionString leaves as "".
+                // Uses connectionStringRtl, which InitConnectionString sets to the main connection string.
                 Connection = new OracleConnection(connectionStringRtl);
                 Connection.Open();
                 HttpContext.Current.Items[ItemDbConnRtl] = Connection;
@@ -99,7 +100,7 @@ namespace cz.belletix.isor.Frame
             OracleConnection Connection = (OracleConnection)HttpContext.Current.Items[ItemDbConnTS];
             if (Connection == null)
             {
-                // Uses connectionStringTS, which InitConnectionString leaves as "".
+                // Uses connectionStringTS, which InitConnectionString sets to the main connection string.
                 Connection = new OracleConnection(connectionStringTS);
                 Connection.Open();
                 HttpContext.Current.Items[ItemDbConnTS] = Connection;
