@@ -281,24 +281,23 @@ class Session
         }
     }
 
-    // Reads a parameter's TYPE_INFO and value: int, bigint, bit, float, decimal, datetime, nvarchar,
-    // varchar, varbinary; null values come back as null.
+    // Reads a parameter's TYPE_INFO and value for the types the library binds: int, bigint, float,
+    // decimal, datetime, nvarchar, varbinary; null values come back as null.
     static object ReadValue(BinaryReader r)
     {
         byte type = r.ReadByte();
         switch (type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6F:
+            case 0x26: case 0x6D: case 0x6F:
                 r.ReadByte();
                 byte length = r.ReadByte();
                 if (length == 0) return null;
                 byte[] b = r.ReadBytes(length);
-                if (type == 0x68) return b[0] != 0;
-                if (type == 0x6D) return length == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
+                if (type == 0x6D) return BitConverter.ToDouble(b);
                 if (type == 0x6F)
                     return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b))
                         .AddTicks((long)Math.Round(BitConverter.ToUInt32(b, 4) * (double)TimeSpan.TicksPerSecond / 300));
-                return length == 1 ? b[0] : length == 2 ? BitConverter.ToInt16(b) : length == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
+                return length == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
             case 0x6A: case 0x6C:
                 r.ReadByte(); r.ReadByte();
                 byte scale = r.ReadByte(), size = r.ReadByte();
@@ -306,9 +305,9 @@ class Session
                 bool positive = r.ReadByte() == 1;
                 decimal value = (decimal)new BigInteger(r.ReadBytes(size - 1), true) / (decimal)BigInteger.Pow(10, scale);
                 return positive ? value : -value;
-            case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
+            case 0xE7: case 0xA5:
                 ushort max = r.ReadUInt16();
-                bool text = type != 0xA5 && type != 0xAD;
+                bool text = type == 0xE7;
                 if (text) r.ReadBytes(5);
                 byte[] data;
                 if (max == 0xFFFF)
@@ -324,7 +323,7 @@ class Session
                     if (n == 0xFFFF) return null;
                     data = r.ReadBytes(n);
                 }
-                return !text ? data : type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
+                return text ? Encoding.Unicode.GetString(data) : data;
             default:
                 throw new NotSupportedException("parameter type 0x" + type.ToString("X2"));
         }
