@@ -156,7 +156,7 @@ namespace cz.belletix.db
 
         /// <summary>
         /// Returns an empty string when nothing was traced. Statement times are shown only to the
-        /// minute, and parameters use their string conversion.
+        /// minute, and the statement and its parameters' string conversion are HTML encoded.
         /// </summary>
         public String ToHtml()
         {
@@ -167,12 +167,12 @@ namespace cz.belletix.db
                 html += string.Format("{0} <b>{1} ({2}ms)</b><br/>", si.StartDate.ToString("HH:mm"), si.Name, si.ElapsedTime.TotalMilliseconds);
                 if (!string.IsNullOrEmpty(si.Sql))
                 {
-                    html += si.Sql + "<br/>";
+                    html += System.Net.WebUtility.HtmlEncode(si.Sql) + "<br/>";
                 }
 
                 if (si.Parameters != null)
                 {
-                    html += si.Parameters + "<br/>";
+                    html += System.Net.WebUtility.HtmlEncode(si.Parameters.ToString()) + "<br/>";
                 }
 
                 html += "<br/>";

@@ -19,11 +19,12 @@ namespace DBLib.Tests
             db.IsSqlTrace = true;
             var pc = new ParameterCollection(db);
             pc.Add("id", 1L);
-            db.GetDataTable("people", "select name from item where id = @id", pc);
+            pc.Add("name", "<i>");
+            db.GetDataTable("people", "select name from item where id = @id and name <> @name", pc);
             db.ExecuteNonQuery("delete from item where id = 99", null);
             string html = db.SqlTrace.ToHtml();
             Assert.Equal(2, Regex.Matches(html, @"\d\d:\d\d <b>(people|ExecuteNonQuery) \([-\d.E]+ms\)</b><br/>").Count);
-            Assert.Contains("select name from item where id = @id<br/>id|Int64|1<br/>", html);
+            Assert.Contains("select name from item where id = @id and name &lt;&gt; @name<br/>id|Int64|1\r\nname|AnsiString|&lt;i&gt;<br/>", html);
             Assert.Matches(@"Total: <b>[\d.E-]+ms</b>$", html);
             Assert.True(db.SqlTrace.ElapsedTime >= TimeSpan.Zero);
         }
