@@ -32,18 +32,21 @@ namespace cz.belletix.db.Condition
         protected override string GetTerm()
         {
             // The whole group is wrapped in parentheses so it keeps its meaning when nested inside
-            // other conditions; with no conditions the result is "()".
+            // other conditions; empty conditions are skipped, and with none left the result is "".
             StringBuilder ret = new StringBuilder();
             ret.Append("(");
             string sep = "";
             foreach (Condition c in Conditions)
             {
+                string term = c.GetFullTerm(false);
+                if (term.Length == 0)
+                    continue;
                 ret.Append(sep);
                 sep = " and ";
-                ret.Append(c.GetFullTerm(false));
+                ret.Append(term);
             }
             ret.Append(")");
-            return ret.ToString();
+            return sep.Length == 0 ? "" : ret.ToString();
         }
     }
 }

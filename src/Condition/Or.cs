@@ -27,14 +27,17 @@ namespace cz.belletix.db.Condition
             string sep = "";
             foreach (Condition c in Conditions)
             {
+                // Empty children give "" rather than "1=1" and are skipped, so a group whose
+                // children are all empty ends up as "".
+                string term = c.GetFullTerm(false);
+                if (term.Length == 0)
+                    continue;
                 sb.Append(sep);
                 sep=" or ";
-                // Empty children give "" rather than "1=1", so a group whose children are all
-                // empty ends up as "()".
-                sb.Append(c.GetFullTerm(false));
+                sb.Append(term);
             }
             sb.Append(")");
-            return sb.ToString();
+            return sep.Length == 0 ? "" : sb.ToString();
         }
     }
 }

@@ -28,6 +28,8 @@ namespace DBLib.Tests
                 (new Or(new Eq("id", "p1", 1L), new And(new Eq("id", "p5", 5L), new AlwaysTrue())), new[] { 1L, 5L }),
                 (new AlwaysTrue(), new[] { 1L, 2L, 3L, 4L, 5L }),
                 (new AlwaysFalse(), new long[0]),
+                (new And(), new[] { 1L, 2L, 3L, 4L, 5L }),
+                (new Or(new And(), new Eq("id", 2L)), new[] { 2L }),
                 (sub, new[] { 1L }),
             };
             foreach (var (condition, expected) in cases) {
