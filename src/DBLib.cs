@@ -210,18 +210,18 @@ namespace cz.belletix.db
 			try {
 				DateTime timeStart = DateTime.Now;
 				TransactionTime = DateTime.MinValue;
-				// The flag is cleared and the connection closed only after a successful rollback;
-				// if Rollback throws, the state stays open and the error is rethrown.
+				// The flag is cleared and the connection closed even when Rollback throws, as when the
+				// server has already ended the transaction; the error is then rethrown.
 				Transaction.Rollback();
 
 				CallOnJournalEvent( JournalEventType.Rollback, "", null );
 				WriteTrace( timeStart, "RollbackTransaction", "", null );
-
-				TransactionOpen = false;
-				CloseConnection();
 			} catch( Exception ex ) {
 				log.ErrorFormat( "RollbackTransaction failed: {0}", ex );
 				throw;
+			} finally {
+				TransactionOpen = false;
+				CloseConnection();
 			}
 
 		}
@@ -292,7 +292,7 @@ namespace cz.belletix.db
 			} catch( Exception ex ) {
 				// Any read error rolls back the whole open transaction, including one started by
 				// the caller, and then the connection closes in finally.
-				this.RollbackTransaction();
+				this.TryRollbackTransaction();
 				log.Error( string.Format( "ERROR DBLib.FillDataTable: {0}\n{1}\n{2}", ex.Message, sql, ( pc != null ? pc.ToString() : "" ) ), ex );
 				WriteTrace( timeStart, "ERROR - " + dtRet.TableName, sql, pc, ex );
 				throw new DBLibException( sql, pc, ex );
@@ -527,7 +527,7 @@ namespace cz.belletix.db
 				return res;
 
 			} catch( Exception ex ) {
-				this.RollbackTransaction();
+				this.TryRollbackTransaction();
 				log.Error( string.Format( "ERROR DBLib.GetObject: {0}\n{1}\n{2}", ex.Message, sql, ( pc != null ? pc.ToString() : "" ) ), ex );
 				WriteTrace( timeStart, "ERROR - GetResult", sql, pc, ex );
 				throw new DBLibException( sql, pc, ex );
@@ -630,7 +630,7 @@ namespace cz.belletix.db
 				WriteTrace( timeStart, "ExecuteNonQuery", sql, pc );
 				return retVal;
 			} catch( Exception ex ) {
-				this.RollbackTransaction();
+				this.TryRollbackTransaction();
 				log.Error( string.Format( "ERROR DBLib.ExecuteNonQuery: {0}\n{1}\n{2}", ex.Message, sql, ( pc != null ? pc.ToString() : "" ) ), ex );
 				WriteTrace( timeStart, "ERROR - ExecuteNonQuery", sql, pc, ex );
 				throw new DBLibException( sql, pc, ex );
@@ -674,7 +674,7 @@ namespace cz.belletix.db
 
 				WriteTrace( timeStart, "ExecuteProcedure", name, pc );
 			} catch( Exception ex ) {
-				this.RollbackTransaction();
+				this.TryRollbackTransaction();
 				log.Error( string.Format( "ERROR DBLib.ExecuteProcedure: {0}\n{1}\n{2}", ex.Message, name, ( pc != null ? pc.ToString() : "" ) ), ex );
 				WriteTrace( timeStart, "ERROR - ExecuteProcedure", name, pc, ex );
 				throw new DBLibException( name, pc, ex );

@@ -31,12 +31,15 @@ namespace System.Data.OracleClient
 
         public override void Open()
         {
+            // A transaction left by a session that the server ended goes with that session.
+            transaction?.Dispose();
             Inner.Open();
             new MySqlCommand("SET sql_mode = ORACLE", Inner).ExecuteNonQuery();
             OnStateChange(new StateChangeEventArgs(ConnectionState.Closed, ConnectionState.Open));
         }
 
-        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => Inner.BeginTransaction(isolationLevel);
+        MySqlTransaction transaction;
+        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => transaction = Inner.BeginTransaction(isolationLevel);
         protected override DbCommand CreateDbCommand() => new OracleCommand { Connection = this };
 
         protected override void Dispose(bool disposing)

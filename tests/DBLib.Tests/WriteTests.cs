@@ -35,6 +35,13 @@ namespace DBLib.Tests
             Assert.Throws<DBLibException>(() => db.ExecuteNonQuery("insert into no_such_table values (1)", null));
             Assert.False(db.IsTransactionOpen);
             Assert.Equal(5, db.GetLongResult("select count(*) from item", null));
+            if (provider == "ORACLE") {
+                // The server ends the session, and its transaction, so the rollback fails as well.
+                db.BeginTransaction();
+                Assert.Throws<DBLibException>(() => db.ExecuteNonQuery("kill connection_id()", null));
+                Assert.False(db.IsTransactionOpen);
+                Assert.Equal(5, db.GetLongResult("select count(*) from item", null));
+            }
         }
 
         [Fact]
