@@ -962,9 +962,11 @@ namespace cz.belletix.db
 		public virtual long InsertOrUpdateRecord( string tableName, string objectName, string idColumn, long idValue, bool alwaysInsert, ParameterCollection pc )
 		{
 			StringBuilder sb = new StringBuilder();
-			// An id above zero updates the existing row; zero or less, or alwaysInsert, inserts.
-			// The update does not fall back to insert when the row is missing.
-			if( !alwaysInsert && idValue > 0 ) {
+			// An id above zero updates the existing row; zero or less, alwaysInsert, or an id that
+			// no row has yet, inserts.
+			ParameterCollection idPc = new ParameterCollection( this );
+			idPc.Add( idColumn, idValue );
+			if( !alwaysInsert && idValue > 0 && GetLongResult( "select count(*) from " + tableName + " where " + idColumn + " = @" + idColumn, idPc ) > 0 ) {
 				// update
 				sb.Append( "update " + tableName + " set " );
 				string sep = "";

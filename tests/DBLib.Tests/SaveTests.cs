@@ -57,7 +57,10 @@ namespace DBLib.Tests
             pc = new ParameterCollection(db);
             pc.Add("name", "Hal");
             Assert.Equal(100, db.InsertOrUpdateRecord("item", "item", "id", 100, true, pc));
-            Assert.Equal(new object[] { "Hal", "Gus" }, db.GetDataTable("select name from item where id > 5 order by id", null).Column("name"));
+            pc = new ParameterCollection(db);
+            pc.Add("name", "Ida");
+            Assert.Equal(200, db.InsertOrUpdateRecord("item", "item", "id", 200, pc));
+            Assert.Equal(new object[] { "Hal", "Ida", "Gus" }, db.GetDataTable("select name from item where id > 5 order by id", null).Column("name"));
 
             var row = db.GetDataTable("select * from item where id = 4", null).Rows[0];
             row["name"] = "Dana";
