@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using log4net;
 
 /// <summary>
@@ -112,18 +113,18 @@ namespace cz.belletix.db
         public override void FillCommandParameters(DbCommand command, ParameterCollection pc)
         {
             string cmd = command.CommandText;
-            // Every '@' in the text becomes ':', including any '@' inside string literals, so that
-            // shared SQL can be written with either marker.
-            cmd = cmd.Replace('@', ':');
+            // Every '@' outside string literals becomes ':', so that shared SQL can be written with
+            // either marker.
+            cmd = Regex.Replace(cmd, "'[^']*'|@", m => m.Value == "@" ? ":" : m.Value);
 
             foreach (DbParameter dp in pc.Parameters)
             {
                 if (dp is DBMultiParameter)
                 {
                     DBMultiParameter mp = dp as DBMultiParameter;
-                    // A plain text replace, so a parameter whose name is a prefix of another name
-                    // (for example "id" and "idx") would also rewrite the longer placeholder.
-                    cmd = cmd.Replace(":" + mp.ParameterName, mp.GetInString(":"));
+                    // Only the whole name is replaced, so "id" leaves a longer placeholder such as
+                    // ":idx" alone.
+                    cmd = Regex.Replace(cmd, ":" + mp.ParameterName + @"\b", mp.GetInString(":"));
                     DbParameter[] parameters = ((DBMultiParameter)dp).GetParameters();
                     foreach (DbParameter par in parameters)
                     {
@@ -274,16 +275,16 @@ namespace cz.belletix.db
         public override void FillCommandParameters(DbCommand command, ParameterCollection pc)
         {
             string cmd = command.CommandText;
-            // Oracle style ':' markers become '@', which also touches any ':' inside literals such
-            // as time strings.
-            cmd = cmd.Replace(':', '@');
+            // Oracle style ':' markers become '@'; a ':' inside a literal, such as in a time
+            // string, stays.
+            cmd = Regex.Replace(cmd, "'[^']*'|:", m => m.Value == ":" ? "@" : m.Value);
 
             foreach (DbParameter dp in pc.Parameters)
             {
                 if (dp is DBMultiParameter)
                 {
                     DBMultiParameter mp = dp as DBMultiParameter;
-                    cmd = cmd.Replace("@" + mp.ParameterName, mp.GetInString("@"));
+                    cmd = Regex.Replace(cmd, "@" + mp.ParameterName + @"\b", mp.GetInString("@"));
                     DbParameter[] parameters = ((DBMultiParameter)dp).GetParameters();
                     foreach (DbParameter par in parameters)
                     {
