@@ -241,9 +241,8 @@ namespace cz.belletix.db
                 {
                     ret.Append(sep);
                     sep = ",";
-                    // A null element would throw here, and AddArray(object[]) with no values
-                    // stores exactly one null element.
-                    ret.Append(o.ToString());
+                    // A null element, which AddArray(object[]) stores for no values, adds nothing.
+                    ret.Append(o);
                 }
 
                 return ret.ToString();

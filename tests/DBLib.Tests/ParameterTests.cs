@@ -67,7 +67,9 @@ namespace DBLib.Tests
             Assert.Equal(new[] { 1L, 5L }, db.GetDataTable("select id from item where id in (@ids) and name in (@names) order by id", pc).Ids());
             pc = new ParameterCollection(db);
             pc.AddArray("ids", new long[0]);
-            Assert.Empty(db.GetDataTable("select id from item where id in (@ids)", pc).Rows);
+            pc.AddArray("names", new object[0]);
+            Assert.Empty(db.GetDataTable("select id from item where id in (@ids) or name in (@names)", pc).Rows);
+            Assert.EndsWith("names|Object|", pc.ToString());
         }
     }
 }
