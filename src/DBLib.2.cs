@@ -961,9 +961,8 @@ namespace cz.belletix.db
             else if (val is DateTime)
             {
                 type = "DateTime";
-                // Dates are written in UTC mode, so local times are converted and come back as UTC
-                // after deserialization.
-                serialized = System.Xml.XmlConvert.ToString((DateTime)val, System.Xml.XmlDateTimeSerializationMode.Utc);
+                // Dates are written with their kind, so a local time comes back local and unshifted.
+                serialized = System.Xml.XmlConvert.ToString((DateTime)val, System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
             }
             else if (val is long)
             {
@@ -1064,7 +1063,7 @@ namespace cz.belletix.db
                 case "byte[]":
                     return Convert.FromBase64String(val);
                 case "DateTime":
-                    return System.Xml.XmlConvert.ToDateTime(val, System.Xml.XmlDateTimeSerializationMode.Utc);
+                    return System.Xml.XmlConvert.ToDateTime(val, System.Xml.XmlDateTimeSerializationMode.RoundtripKind);
                 case "long":
                     return System.Xml.XmlConvert.ToInt64(val);
                 case "int":

@@ -34,6 +34,8 @@ namespace DBLib.Tests
             pc.Add("id", 5L);
             pc.Add("name", "Ann");
             pc.Add("born", new DateTime(2000, 1, 2, 3, 4, 5, DateTimeKind.Utc));
+            var local = new DateTime(2000, 1, 2, 3, 4, 5, DateTimeKind.Local);
+            pc.Add("local", local);
             pc.Add("amount", 1.25M);
             pc.Add("score", 0.5);
             pc.Add("count", 3);
@@ -47,6 +49,8 @@ namespace DBLib.Tests
             copy.FillFromSerialized(pc.GetSerialized());
             Assert.Equal(pc.GetSerialized(), copy.GetSerialized());
             Assert.Equal("1,2", copy.Parameters.Cast<DbParameter>().Last().Value);
+            var copied = (DateTime)copy.Parameters.Cast<DbParameter>().Single(p => p.ParameterName == "local").Value;
+            Assert.Equal((local, DateTimeKind.Local), (copied, copied.Kind));
 
             var table = new DataTable();
             table.Columns.Add("ID", typeof(long));
