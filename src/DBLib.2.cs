@@ -60,15 +60,17 @@ namespace cz.belletix.db
         /// </summary>
         private void ExecuteProcedureInternal(string name, ParameterCollection pc)
         {
-            var com = CreateCommand();
-            PrepareCommand(com);
-            com.CommandType = CommandType.StoredProcedure;
-            com.CommandText = name;
-            if (pc != null)
+            using (var com = CreateCommand())
             {
-                FillCommandParameters(com, pc);
+                PrepareCommand(com);
+                com.CommandType = CommandType.StoredProcedure;
+                com.CommandText = name;
+                if (pc != null)
+                {
+                    FillCommandParameters(com, pc);
+                }
+                com.ExecuteNonQuery();
             }
-            com.ExecuteNonQuery();
         }
 
         protected override DbCommand CreateCommand()

@@ -58,10 +58,21 @@ namespace cz.belletix.isor.Frame
                 Connection.Open();
 
                 // Sets the Czech sort order for the session once, when the connection opens, so
-                // ORDER BY follows Czech rules; later calls reuse the cached connection.
-                OracleCommand command = new OracleCommand("ALTER SESSION SET NLS_SORT = 'XCZECH_PUNCTUATION'", Connection);
-                command.CommandType = CommandType.Text;
-                command.ExecuteNonQuery();
+                // ORDER BY follows Czech rules; later calls reuse the cached connection. If this
+                // fails, the connection is closed, since it is not cached.
+                using (OracleCommand command = new OracleCommand("ALTER SESSION SET NLS_SORT = 'XCZECH_PUNCTUATION'", Connection))
+                {
+                    command.CommandType = CommandType.Text;
+                    try
+                    {
+                        command.ExecuteNonQuery();
+                    }
+                    catch
+                    {
+                        Connection.Close();
+                        throw;
+                    }
+                }
 
                 HttpContext.Current.Items[ItemDbConn] = Connection;
             }
