@@ -389,7 +389,7 @@ namespace cz.belletix.db
 			do {
 				// Ids are read with Convert.ToInt64, so parentToChildColumn must be numeric and
 				// non-null in every row of the previous level.
-				long[] parencts = GetArray( childs, parentToChildColumn );
+				long[] parents = GetArray( childs, parentToChildColumn );
 				// The child parameters are cloned on every pass because par_level and par_roots
 				// are added anew each time; adding them to childPc itself would duplicate them on
 				// the second pass.
@@ -397,7 +397,7 @@ namespace cz.belletix.db
 				// aktualni uroven rekurze do parametru pro porovnavani v query
 				pc.Add( "par_level", depth );
 				// parenty pro ktery hledame podrizene
-				pc.AddArray( "par_roots", parencts );
+				pc.AddArray( "par_roots", parents );
 				childs = this.GetDataTable( childSql, pc );
 				depth++;
 				// data child vkladame do result
@@ -448,11 +448,7 @@ namespace cz.belletix.db
 					}
 					pcStartWith.Add( "par_startsWith", startsWith );
 				} else {
-					if( this is OracleLib ) {
-						startsWithQuery = "NULL";
-					} else {
-						startsWithQuery = "NULL";
-					}
+					startsWithQuery = "NULL";
 				}
 			}
 			return GetHierarchy( sql, pc, nodeOrderBy, parentToChildColumn, childToParentColumn, startsWithQuery, pcStartWith );
@@ -771,7 +767,7 @@ namespace cz.belletix.db
 		/// <summary>
 		/// Returns a new id for the entity; used by InsertOrUpdateRecord when idValue is 0.
 		/// </summary>
-		public abstract long IdGen( string EntityName, string CodeName );
+		public abstract long IdGen( string EntityName, string ObjectName );
 
 		/// <summary>
 		/// typ pripojeni pro sql
@@ -972,7 +968,6 @@ namespace cz.belletix.db
 				string sep = "";
 				foreach( DbParameter p in pc.Parameters ) {
 					sb.Append( sep + p.ParameterName + " = " );
-					p.ParameterName = p.ParameterName;
 					sb.Append( "@" + p.ParameterName );
 					sep = ", ";
 				}
