@@ -80,8 +80,7 @@ namespace cz.belletix.db
 
         protected override DbDataAdapter GetDataAdapter(DbCommand command)
         {
-            var ret = new System.Data.OracleClient.OracleDataAdapter(command as System.Data.OracleClient.OracleCommand);
-            return ret;
+            return new System.Data.OracleClient.OracleDataAdapter(command as System.Data.OracleClient.OracleCommand);
         }
 
         public override DbParameter CreateParameter()
@@ -127,7 +126,7 @@ namespace cz.belletix.db
                     // Only the whole name is replaced, so "id" leaves a longer placeholder such as
                     // ":idx" alone.
                     cmd = Regex.Replace(cmd, ":" + mp.ParameterName + @"\b", mp.GetInString(":"));
-                    DbParameter[] parameters = ((DBMultiParameter)dp).GetParameters();
+                    DbParameter[] parameters = mp.GetParameters();
                     foreach (DbParameter par in parameters)
                     {
                         command.Parameters.Add(par);
@@ -138,7 +137,7 @@ namespace cz.belletix.db
                     command.Parameters.Add(dp);
                 }
             }
-            command.CommandText = cmd.ToString();
+            command.CommandText = cmd;
         }
 
         protected override DateTime GetDatabaseTimeInternal()
@@ -287,7 +286,7 @@ namespace cz.belletix.db
                 {
                     DBMultiParameter mp = dp as DBMultiParameter;
                     cmd = Regex.Replace(cmd, "@" + mp.ParameterName + @"\b", mp.GetInString("@"));
-                    DbParameter[] parameters = ((DBMultiParameter)dp).GetParameters();
+                    DbParameter[] parameters = mp.GetParameters();
                     foreach (DbParameter par in parameters)
                     {
                         command.Parameters.Add(par);
@@ -298,7 +297,7 @@ namespace cz.belletix.db
                     command.Parameters.Add(dp);
                 }
             }
-            command.CommandText = cmd.ToString();
+            command.CommandText = cmd;
         }
 
         protected override DateTime GetDatabaseTimeInternal()
@@ -355,35 +354,35 @@ namespace cz.belletix.db
         /// <summary>
         /// Kolekce parametrů
         /// </summary>
-        private const string parameters = "ParameterCollection";
+        private const string CollectionElement = "ParameterCollection";
         /// <summary>
         /// Jeden parametr
         /// </summary>
-        private const string parameter = "Param";
+        private const string ParameterElement = "Param";
         /// <summary>
         /// Násobný parametr
         /// </summary>
-        private const string nMultiple = "Multiple";
+        private const string MultipleDirection = "Multiple";
         /// <summary>
         /// Směr parametru (vstupní/výstupní)
         /// </summary>
-        private const string mDirection = "Direction";
+        private const string DirectionAttribute = "Direction";
         /// <summary>
         /// Jméno parametru
         /// </summary>
-        private const string mName = "Name";
+        private const string NameAttribute = "Name";
         /// <summary>
         /// Hodnota parametru
         /// </summary>
-        private const string mValue = "Value";
+        private const string ValueElement = "Value";
         /// <summary>
         /// Typ hodnoty parametru
         /// </summary>
-        private const string mType = "Type";
+        private const string TypeAttribute = "Type";
         /// <summary>
         /// Délka hodnoty parametru
         /// </summary>
-        private const string mSize = "Size";
+        private const string SizeAttribute = "Size";
 
         #endregion
 
@@ -898,27 +897,27 @@ namespace cz.belletix.db
             StringBuilder sb = new StringBuilder();
             System.Xml.XmlWriter wr = System.Xml.XmlWriter.Create(sb);
             wr.WriteStartDocument();
-            wr.WriteStartElement(parameters);
+            wr.WriteStartElement(CollectionElement);
 
             foreach (DbParameter dp in Parameters)
             {
-                wr.WriteStartElement(parameter);
-                wr.WriteAttributeString(mName, dp.ParameterName);
+                wr.WriteStartElement(ParameterElement);
+                wr.WriteAttributeString(NameAttribute, dp.ParameterName);
                 // For a multi parameter, Size is the value count; on reading it back this
                 // attribute is ignored for multi parameters.
-                wr.WriteAttributeString(mSize, dp.Size.ToString());
+                wr.WriteAttributeString(SizeAttribute, dp.Size.ToString());
                 if (dp is DBMultiParameter)
                 {
                     DBMultiParameter mdp = (DBMultiParameter)dp;
 
                     // The Direction attribute doubles as the marker "Multiple" that
                     // FillFromSerialized uses to tell multi parameters apart.
-                    wr.WriteAttributeString(mDirection, nMultiple);
+                    wr.WriteAttributeString(DirectionAttribute, MultipleDirection);
                     foreach (object val in mdp.Values)
                     {
                         SerializeValue(val, out string type, out string serialized);
-                        wr.WriteStartElement(mValue);
-                        wr.WriteAttributeString(mType, type);
+                        wr.WriteStartElement(ValueElement);
+                        wr.WriteAttributeString(TypeAttribute, type);
                         wr.WriteString(serialized);
                         wr.WriteEndElement(); // Value
                     }
@@ -926,9 +925,9 @@ namespace cz.belletix.db
                 else
                 {
                     SerializeValue(dp.Value, out string type, out string serialized);
-                    wr.WriteAttributeString(mDirection, dp.Direction.ToString());
-                    wr.WriteStartElement(mValue);
-                    wr.WriteAttributeString(mType, type);
+                    wr.WriteAttributeString(DirectionAttribute, dp.Direction.ToString());
+                    wr.WriteStartElement(ValueElement);
+                    wr.WriteAttributeString(TypeAttribute, type);
                     wr.WriteString(serialized);
                     wr.WriteEndElement(); // Value
                 }
@@ -1017,18 +1016,15 @@ namespace cz.belletix.db
             xdoc.LoadXml(xmlString);
             foreach (System.Xml.XmlNode node in xdoc.DocumentElement.ChildNodes)
             {
-                string s1 = node.Attributes[mDirection].Value;
-                string s = s1;
-
-                if (s1 != null && s == cz.belletix.db.ParameterCollection.nMultiple)
+                if (node.Attributes[DirectionAttribute].Value == MultipleDirection)
                 {
                     List<object> vals = new List<object>();
                     foreach (System.Xml.XmlNode valNode in node.ChildNodes)
                     {
-                        vals.Add(DeserializeValue(valNode.Attributes[mType].Value, valNode.InnerText));
+                        vals.Add(DeserializeValue(valNode.Attributes[TypeAttribute].Value, valNode.InnerText));
                     }
 
-                    var par = new DBMultiParameter(DB, node.Attributes[mName].Value,
+                    var par = new DBMultiParameter(DB, node.Attributes[NameAttribute].Value,
                                             vals.ToArray()
                                             );
                     this.mParameters.Add(par);
@@ -1036,13 +1032,13 @@ namespace cz.belletix.db
                 else
                 {
                     DbParameter par = this.DB.CreateParameter();
-                    par.Direction = (ParameterDirection)Enum.Parse(typeof(ParameterDirection), node.Attributes[mDirection].Value);
-                    par.ParameterName = node.Attributes[mName].Value;
+                    par.Direction = (ParameterDirection)Enum.Parse(typeof(ParameterDirection), node.Attributes[DirectionAttribute].Value);
+                    par.ParameterName = node.Attributes[NameAttribute].Value;
                     // A single-value parameter is expected to have exactly one Value child; a
                     // missing child throws.
                     System.Xml.XmlNode valnode = node.ChildNodes[0];
-                    par.Value = DeserializeValue(valnode.Attributes[mType].Value, valnode.InnerText);
-                    par.Size = int.Parse(node.Attributes[mSize].Value);
+                    par.Value = DeserializeValue(valnode.Attributes[TypeAttribute].Value, valnode.InnerText);
+                    par.Size = int.Parse(node.Attributes[SizeAttribute].Value);
                     this.mParameters.Add(par);
                 }
             }
