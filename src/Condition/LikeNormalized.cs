@@ -41,7 +41,7 @@ namespace cz.belletix.db.Condition
                     || s[i] == '%' || s[i] == '_')
                     sb.Append(s[i]);
             }
-            return (sb.ToString().ToUpper());
+            return sb.ToString().ToUpper();
         }
     }
 }

@@ -18,7 +18,7 @@ namespace cz.belletix.db.Condition
         {
             get
             {
-                List<Condition> res = new System.Collections.Generic.List<Condition>();
+                List<Condition> res = new List<Condition>();
                 res.AddRange(Conditions);
                 foreach (Condition c in Conditions)
                 {

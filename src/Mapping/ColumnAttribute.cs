@@ -36,15 +36,14 @@ namespace cz.belletix.db.Mapping
         {
             Dictionary<string, PropertyInfo> ret = new Dictionary<string, PropertyInfo>();
             PropertyInfo[] properties = value.GetType().GetProperties();
-            ret = new Dictionary<string, PropertyInfo>();
             foreach (PropertyInfo pi in properties)
             {
                 // Inherited attributes are included; only the first ColumnAttribute on a property
                 // is used.
-                object[] attributes2 = pi.GetCustomAttributes(typeof(ColumnAttribute), true);
-                if (attributes2.Length > 0)
+                object[] attributes = pi.GetCustomAttributes(typeof(ColumnAttribute), true);
+                if (attributes.Length > 0)
                 {
-                    ColumnAttribute attr = (ColumnAttribute)attributes2[0];
+                    ColumnAttribute attr = (ColumnAttribute)attributes[0];
                     if (string.IsNullOrEmpty(attr.ColumnName))
                     {
                         // With no explicit name, the property name is written back into the

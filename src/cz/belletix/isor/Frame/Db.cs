@@ -198,10 +198,9 @@ namespace cz.belletix.isor.Frame
         public static void CloseConnectionDB()
         {
             // Disposes the per-request DBLib; the item remains in HttpContext.Items.
-            Object xdb = HttpContext.Current.Items[ItemDbConnDB];
-            if (xdb != null)
+            cz.belletix.db.DBLib db = (cz.belletix.db.DBLib)HttpContext.Current.Items[ItemDbConnDB];
+            if (db != null)
             {
-                cz.belletix.db.DBLib db = (cz.belletix.db.DBLib)xdb;
                 db.Dispose();
             }
         }
