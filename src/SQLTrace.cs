@@ -80,8 +80,6 @@ namespace cz.belletix.db
         private List<SQLInfo> _items;
         private SQLInfo _lastItem;
 
-        private DBLib _db;
-
         private DateTime _startDate;
         private DateTime _endDate;
 
